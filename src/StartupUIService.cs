@@ -1,6 +1,7 @@
 using System.Windows.Forms;
 using Leap.Timesheet.ObjectModel;
 using Leap.Timesheet.ObjectModel.Interface;
+using Application = Leap.Timesheet.ObjectModel.Application;
 
 namespace Leap.Timesheet.Shell
 {

@@ -83,11 +83,10 @@ namespace Leap.Timesheet.Shell {
         }
 
         /// <summary>
-        /// The separator goes to the end of the strip, after any items already added.
+        /// The separator is added at once, so it stands where the model has it.
         /// </summary>
         public void Visit(Separator separator) {
-            VisitorUtilities.InvokeHandler(() => 
-                _statusStrip.Items.Add(new ToolStripSeparator()), _context);
+            _statusStrip.Items.Add(new ToolStripSeparator());
         }
     }
 }
