@@ -135,9 +135,8 @@ namespace Leap.Timesheet.Shell
             {
                 return false;
             }
-            // Rejects indices outside the column list, but the last valid index still passes, and
-            // columnIndex + 1 then reads one past the end.
-            if (columnIndex < 0 || columnIndex > Application.CostRecoveryColumns.Count - 1)
+            // Rejects indices outside the column list and the last column, which has no next one.
+            if (columnIndex < 0 || columnIndex >= Application.CostRecoveryColumns.Count - 1)
             {
                 return false;
             }
@@ -1008,16 +1007,18 @@ namespace Leap.Timesheet.Shell
 
             /// <summary>
             /// Compares the two rows by the text GetValue returns for the column property and
-            /// format, so numbers and times sort as strings unless the format pads them. Dates are
-            /// passed the "yyyy/MM/dd" format so that text order matches date order. Both arguments
-            /// are cast to CostRecovery, so a row of any other type in the list throws here.
+            /// format; values that both read as numbers compare as numbers. Dates are passed the
+            /// "yyyy/MM/dd" format so that text order matches date order. Both arguments are cast
+            /// to CostRecovery, so a row of any other type in the list throws here.
             /// </summary>
             public int Compare(IRow x, IRow y)
             {
                 var cr1 = (CostRecovery)(x);
                 var cr2 = (CostRecovery)(y);
 
-                int result = String.Compare(cr1.GetValue(_propertyName, _format), cr2.GetValue(_propertyName, _format));
+                string s1 = cr1.GetValue(_propertyName, _format), s2 = cr2.GetValue(_propertyName, _format);
+                decimal d1, d2;
+                int result = decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2) ? d1.CompareTo(d2) : String.Compare(s1, s2);
 
                 return result * sortOrderModifier;
             }

@@ -1825,11 +1825,12 @@ namespace Leap.Timesheet.Shell
 				TimeEntry te1 = (TimeEntry)x;
 				TimeEntry te2 = (TimeEntry)y;
 
-				// The comparison is on the formatted strings, not on typed values. That is why
-				// date columns use the "yyyy/MM/dd" format: zero-padded year-first text orders the
-				// same way as the dates do. Number or duration strings of different lengths sort
-				// as text, so "10" comes before "9".
-				int result = string.Compare(te1.GetValue(_propertyName, _format), te2.GetValue(_propertyName, _format));
+				// The comparison is on the formatted strings; strings that both read as numbers
+				// compare as numbers. Date columns use the "yyyy/MM/dd" format: zero-padded
+				// year-first text orders the same way as the dates do.
+				string s1 = te1.GetValue(_propertyName, _format), s2 = te2.GetValue(_propertyName, _format);
+				decimal d1, d2;
+				int result = decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2) ? d1.CompareTo(d2) : string.Compare(s1, s2);
 				// Multiplying by -1 reverses the ordinal result for descending order; an equal
 				// pair stays 0.
 				return result * sortOrderModifier;

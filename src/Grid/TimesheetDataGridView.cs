@@ -1,12 +1,13 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace Leap.Timesheet.Grid
 {
     /// <summary>
-    /// The grid of a worksheet view. Tab commits the edit and moves on one cell, or two when
-    /// CheckTabAgain says the next cell is to be skipped; Tab on the last cell raises
-    /// LastCellTabOff instead.
+    /// The grid of a worksheet view. Tab leaves the cell, which commits its edit, and moves on one
+    /// cell, or two when CheckTabAgain says the next cell is to be skipped; Tab on the last cell
+    /// raises LastCellTabOff instead.
     /// </summary>
     public class TimesheetDataGridView : DataGridView
     {
@@ -19,8 +20,8 @@ namespace Leap.Timesheet.Grid
 
         public Func<int, bool> CheckTabAgain { get; set; }
 
-        static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
-        bool _entering;
+        internal static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+        bool _focusInEditor;
 
         public TimesheetDataGridView()
         {
@@ -30,6 +31,51 @@ namespace Leap.Timesheet.Grid
             RowHeadersWidth = 24;
             // The controllers call Invoke on the grid at once, which needs its window handle.
             CreateHandle();
+        }
+
+        /// <summary>
+        /// Text columns get cells that raise CellParsing, which Mono does not raise itself.
+        /// </summary>
+        protected override void OnColumnAdded(DataGridViewColumnEventArgs e)
+        {
+            if (IsMono && e.Column.CellTemplate != null && e.Column.CellTemplate.GetType() == typeof(DataGridViewTextBoxCell))
+            {
+                e.Column.CellTemplate = new ParsingTextBoxCell { Style = e.Column.CellTemplate.Style };
+            }
+            base.OnColumnAdded(e);
+        }
+
+        /// <summary>
+        /// Mono's combo box editor starts on its first item: it is put on the cell's value.
+        /// </summary>
+        protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
+        {
+            var comboBox = e.Control as ComboBox;
+            if (IsMono && comboBox != null)
+            {
+                comboBox.SelectedItem = CurrentCell.FormattedValue;
+            }
+            base.OnEditingControlShowing(e);
+        }
+
+        /// <summary>
+        /// Mono raises no RowHeaderMouseDoubleClick and leaves the current cell where it was: a
+        /// double click on a row header makes that row current and raises it.
+        /// </summary>
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            HitTestInfo hit = HitTest(e.X, e.Y);
+            if (IsMono && hit.Type == DataGridViewHitTestType.RowHeader && ColumnCount > 0)
+            {
+                CurrentCell = this[CurrentCell == null ? 0 : CurrentCell.ColumnIndex, hit.RowIndex];
+                OnRowHeaderMouseDoubleClick(new DataGridViewCellMouseEventArgs(-1, hit.RowIndex, e.X, e.Y, e));
+            }
+        }
+
+        internal void ParseCell(DataGridViewCellParsingEventArgs e)
+        {
+            OnCellParsing(e);
         }
 
         /// <summary>
@@ -49,23 +95,25 @@ namespace Leap.Timesheet.Grid
         }
 
         /// <summary>
-        /// The framework raises CellEnter for the current cell when the focus enters the grid, and
-        /// Mono does not: the grid raises it once the focus has arrived.
+        /// The framework raises CellEnter for the current cell when the focus comes into the grid
+        /// from outside, and Mono does not: the grid raises it when the focus did not come back
+        /// from the cell's editor.
         /// </summary>
-        protected override void OnEnter(EventArgs e)
-        {
-            base.OnEnter(e);
-            _entering = IsMono;
-        }
-
         protected override void OnGotFocus(EventArgs e)
         {
             base.OnGotFocus(e);
-            if (_entering && CurrentCell != null)
+            bool fromEditor = _focusInEditor;
+            _focusInEditor = false;
+            if (IsMono && !fromEditor && CurrentCell != null)
             {
-                _entering = false;
                 OnCellEnter(new DataGridViewCellEventArgs(CurrentCell.ColumnIndex, CurrentCell.RowIndex));
             }
+        }
+
+        protected override void OnLostFocus(EventArgs e)
+        {
+            _focusInEditor = IsCurrentCellInEditMode;
+            base.OnLostFocus(e);
         }
 
         /// <summary>
@@ -96,7 +144,7 @@ namespace Leap.Timesheet.Grid
             {
                 return false;
             }
-            EndEdit();
+            PerformOnCellLeave();
             int column = CurrentCell.ColumnIndex;
             int row = CurrentCell.RowIndex;
             if (column == ColumnCount - 1 && row == RowCount - 1)
@@ -130,6 +178,41 @@ namespace Leap.Timesheet.Grid
                 row++;
             }
             CurrentCell = this[column, row];
+        }
+    }
+
+    /// <summary>
+    /// A text cell whose edited text is parsed through the grid's CellParsing first: Mono commits
+    /// an edit without raising it.
+    /// </summary>
+    public class ParsingTextBoxCell : DataGridViewTextBoxCell
+    {
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            var grid = DataGridView as TimesheetDataGridView;
+            if (grid != null && TimesheetDataGridView.IsMono)
+            {
+                var e = new DataGridViewCellParsingEventArgs(RowIndex, ColumnIndex, formattedValue, BoundType, cellStyle);
+                grid.ParseCell(e);
+                if (e.ParsingApplied)
+                {
+                    return e.Value;
+                }
+            }
+            return base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
+        }
+
+        /// <summary>
+        /// The type of the bound property, which Mono leaves out of ValueType.
+        /// </summary>
+        Type BoundType
+        {
+            get
+            {
+                object item = OwningRow.DataBoundItem;
+                PropertyDescriptor property = item == null ? null : TypeDescriptor.GetProperties(item)[OwningColumn.DataPropertyName];
+                return property == null ? ValueType : property.PropertyType;
+            }
         }
     }
 }

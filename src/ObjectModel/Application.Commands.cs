@@ -233,6 +233,7 @@ namespace Leap.Timesheet.ObjectModel
             {
                 UserAddingTimeEntry = null;
             }
+            worksheet.WorksheetGridViews.TimeEntryGrid.FocusColumn(entry.FirstEmptyColumnIndex);
         }
 
         /// <summary>
@@ -259,11 +260,13 @@ namespace Leap.Timesheet.ObjectModel
             {
                 UserAddingCostRecovery = null;
             }
+            CostRecoveryGridView.FocusColumn(costRecovery.FirstEmptyColumnIndex);
         }
 
         /// <summary>
         /// Adds a new row to the views that show it and makes it the active row of the given view;
-        /// the row left is saved when it was changed.
+        /// the row left is saved when it was changed. The caller then focuses the row's first empty
+        /// column once the row is no longer being added, so entering that cell completes the adding.
         /// </summary>
         void Insert(ViewMatterInfo view, RowBase row, IEnumerable<ViewMatterInfo> views)
         {
@@ -276,10 +279,8 @@ namespace Leap.Timesheet.ObjectModel
             {
                 each.AddRow(row);
             }
-            int column = row.FirstEmptyColumnIndex;
             view.ActiveRow = row;
             view.FocusRow(row);
-            view.FocusColumn(column);
         }
 
         /// <summary>

@@ -6,23 +6,34 @@ namespace Leap.Timesheet.ObjectModel
 {
     /// <summary>
     /// The binding source of a grid whose columns come from the model. Its list takes the type of
-    /// the first row added, so the grid binds to that type's properties, and it raises ItemChanged
-    /// when a bound row changes.
+    /// the first row added, and it raises ItemChanged when a bound row changes.
     /// </summary>
     public class BindingSource : System.Windows.Forms.BindingSource
     {
+        readonly DataGridView _dataGridView;
+
         public event EventHandler<ItemChangedArgs> ItemChanged;
 
         public BindingSource(DataGridView dataGridView)
         {
-            dataGridView.AutoGenerateColumns = false;
+            _dataGridView = dataGridView;
+            _dataGridView.AutoGenerateColumns = false;
         }
 
+        /// <summary>
+        /// The first row types the list; the grid then binds again, so its columns find the
+        /// properties of that type.
+        /// </summary>
         public override int Add(object value)
         {
             if (DataSource == null)
             {
                 DataSource = Activator.CreateInstance(typeof(BindingList<>).MakeGenericType(value.GetType()));
+                if (_dataGridView.DataSource == this)
+                {
+                    _dataGridView.DataSource = null;
+                    _dataGridView.DataSource = this;
+                }
             }
             return base.Add(value);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Windows.Forms;
+using Leap.Timesheet.Grid;
 
 namespace Leap.Timesheet.Common.Controls
 {
@@ -14,7 +15,7 @@ namespace Leap.Timesheet.Common.Controls
         }
     }
 
-    public class FindButtonTextBoxCell : DataGridViewTextBoxCell
+    public class FindButtonTextBoxCell : ParsingTextBoxCell
     {
         public override Type EditType
         {
@@ -99,7 +100,7 @@ namespace Leap.Timesheet.Common.Controls
         }
     }
 
-    public class MemoCell : DataGridViewTextBoxCell
+    public class MemoCell : ParsingTextBoxCell
     {
         public override Type EditType
         {
