@@ -41,6 +41,19 @@ namespace Leap.Timesheet.Shell
         public Panel BottomPanel { get; private set; }
         public Panel BottomRightPanel { get; private set; }
 
+        /// <summary>
+        /// The menu strip that UIController adds is the main menu, whose shortcut keys the window
+        /// handles.
+        /// </summary>
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (e.Control is MenuStrip)
+            {
+                MainMenuStrip = (MenuStrip)e.Control;
+            }
+        }
+
         public void InvokeIfRequired(Action action)
         {
             if (InvokeRequired)

@@ -49,7 +49,6 @@ namespace Leap.Timesheet.Shell
         public void Visit(Button button)
         {
             ToolStripMenuItem item = CreateItem(button);
-            item.ShortcutKeys = button.Keys;
             item.Click += VisitorUtilities.ConstructHandler(button.Execute, _context);
         }
 
@@ -60,7 +59,7 @@ namespace Leap.Timesheet.Shell
 
         ToolStripMenuItem CreateItem(Button button)
         {
-            var item = new ToolStripMenuItem(button.Text) { Enabled = button.Enabled };
+            var item = new ToolStripMenuItem(button.Text) { Enabled = button.Enabled, ShortcutKeys = button.Keys };
             button.TextChanged += VisitorUtilities.ConstructHandler(() => item.Text = button.Text, _context);
             button.EnableChanged += VisitorUtilities.ConstructHandler(() => item.Enabled = button.Enabled, _context);
             _parent.Add(item);

@@ -46,14 +46,20 @@ namespace Leap.Timesheet.Grid
         }
 
         /// <summary>
-        /// Mono's combo box editor starts on its first item: it is put on the cell's value.
+        /// Mono tells the editor its row only after EditingControlShowing, and its combo box editor
+        /// starts on its first item: the editor gets its row, and a combo box the cell's value,
+        /// before the event.
         /// </summary>
         protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
         {
-            var comboBox = e.Control as ComboBox;
-            if (IsMono && comboBox != null)
+            if (IsMono)
             {
-                comboBox.SelectedItem = CurrentCell.FormattedValue;
+                ((IDataGridViewEditingControl)e.Control).EditingControlRowIndex = CurrentCell.RowIndex;
+                var comboBox = e.Control as ComboBox;
+                if (comboBox != null)
+                {
+                    comboBox.SelectedItem = CurrentCell.FormattedValue;
+                }
             }
             base.OnEditingControlShowing(e);
         }
