@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -13,6 +15,7 @@ using Leap.Timesheet.ObjectModel.Interface;
 using Leap.Timesheet.Shell;
 using Xunit;
 using Application = Leap.Timesheet.ObjectModel.Application;
+using Control = System.Windows.Forms.Control;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -234,12 +237,97 @@ namespace Leap.Timesheet.Tests
         }
 
         /// <summary>
-        /// Presses Tab in the grid.
+        /// Presses a key in the grid's editor, or in the grid when nothing is edited: the dialog
+        /// keys, such as Tab, go up to the grid.
         /// </summary>
+        public void Press(Keys key)
+        {
+            Control target = (Control)Grid.EditingControl ?? Grid;
+            var message = new Message();
+            if (!(bool)typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { message, key }))
+            {
+                typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { key });
+            }
+            Pump();
+        }
+
         public void Tab()
         {
-            SendKeys.SendWait("{TAB}");
+            Press(Keys.Tab);
+        }
+
+        /// <summary>
+        /// Raises one of the grid's mouse events as a click at that place does.
+        /// </summary>
+        public void Mouse(string onEvent, EventArgs e)
+        {
+            Grid.GetType().GetMethod(onEvent, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(Grid, new object[] { e });
             Pump();
+        }
+
+        public void DoubleClickRowHeader(int row)
+        {
+            Mouse("OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, Grid.GetRowDisplayRectangle(row, false).Top + 5, 0));
+        }
+
+        public void ClickHeader(int column)
+        {
+            Mouse("OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(column, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+        }
+
+        /// <summary>
+        /// The menu, tool bar, worksheet bar or view bar item with that text.
+        /// </summary>
+        public ToolStripItem Item<TStrip>(string text) where TStrip : ToolStrip
+        {
+            return Strips(MainForm).OfType<TStrip>().SelectMany(strip => Items(strip.Items)).First(item => item.Text == text);
+        }
+
+        public ToolStripItem Item(string text)
+        {
+            return Item<ToolStrip>(text);
+        }
+
+        public void Click(ToolStripItem item)
+        {
+            var splitButton = item as ToolStripSplitButton;
+            if (splitButton != null)
+            {
+                splitButton.PerformButtonClick();
+            }
+            else
+            {
+                item.PerformClick();
+            }
+            Pump();
+        }
+
+        public void Click(string text)
+        {
+            Click(Item(text));
+        }
+
+        static IEnumerable<ToolStrip> Strips(Control control)
+        {
+            var strip = control as ToolStrip;
+            return control.Controls.Cast<Control>().SelectMany(Strips).Concat(strip == null ? new ToolStrip[0] : new[] { strip });
+        }
+
+        static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items)
+        {
+            return items.Cast<ToolStripItem>().SelectMany(item =>
+            {
+                var dropDown = item as ToolStripDropDownItem;
+                return new[] { item }.Concat(dropDown == null ? new ToolStripItem[0] : Items(dropDown.DropDownItems));
+            });
+        }
+
+        /// <summary>
+        /// The text of the labels in a panel of the main window.
+        /// </summary>
+        public static string Text(Control panel)
+        {
+            return string.Join("|", panel.Controls.Cast<Control>().SelectMany(c => new[] { c.Text, Text(c) }).Where(t => t.Length > 0));
         }
 
         public void Dispose()
@@ -250,26 +338,44 @@ namespace Leap.Timesheet.Tests
 
     internal static class Ui
     {
+        static readonly BlockingCollection<Action> Tests = new BlockingCollection<Action>();
+
         /// <summary>
-        /// Runs a test on a thread of its own, as the program runs on its UI thread.
+        /// All tests run on one thread, as the program runs on its UI thread: Mono's WinForms
+        /// context posts to the thread that first used it.
         /// </summary>
-        public static void Run(Action test)
+        static Ui()
         {
-            Exception failure = null;
             var thread = new Thread(() =>
             {
-                try
+                foreach (Action test in Tests.GetConsumingEnumerable())
                 {
                     test();
                 }
-                catch (Exception ex)
-                {
-                    failure = ex;
-                }
-            });
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            thread.Join();
+        }
+
+        public static void Run(Action test)
+        {
+            Exception failure = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Tests.Add(() =>
+                {
+                    try
+                    {
+                        test();
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
             if (failure != null)
             {
                 throw new Exception(failure.Message, failure);
