@@ -272,11 +272,26 @@ namespace Leap.Timesheet.ObjectModel
     /// </summary>
     public class CostRecoveryGridView : CostRecoveryViewMatterInfo
     {
+        readonly Dictionary<Worksheet, Func<List<IRow>>> _selections = new Dictionary<Worksheet, Func<List<IRow>>>();
+
         public CostRecoveryGridView(Application application) : base(application)
         {
         }
 
-        public Func<List<IRow>> NotifyGetSelectedCostRecoveries { get; set; }
+        /// <summary>
+        /// Each worksheet's grid hands in its selection when the worksheet is added, so it is kept
+        /// for the worksheet added last; reading it gives the active worksheet's.
+        /// </summary>
+        public Func<List<IRow>> NotifyGetSelectedCostRecoveries
+        {
+            get
+            {
+                Func<List<IRow>> selection;
+                Worksheet worksheet = _application.Worksheets.ActiveWorksheet;
+                return worksheet != null && _selections.TryGetValue(worksheet, out selection) ? selection : null;
+            }
+            set { _selections[_application.Worksheets.Last()] = value; }
+        }
 
         protected override Task FindTask(RowBase row, string text)
         {
