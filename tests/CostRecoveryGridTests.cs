@@ -12,19 +12,6 @@ namespace Leap.Timesheet.Tests
     /// </summary>
     public class CostRecoveryGridTests
     {
-        static void WithGrid(Action<TestServer, Session> test)
-        {
-            Ui.Run(() =>
-            {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    session.Click("Cost Recoveries");
-                    test(server, session);
-                }
-            });
-        }
-
         static CostRecovery Row(Session session, int row)
         {
             return (CostRecovery)session.Grid.Rows[row].DataBoundItem;
@@ -33,8 +20,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void TypedMatterResolvesItsClientTabSkipsTheClientAndTabFromTheLastColumnGoesOn()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 session.Type(1, 1, "1005");
                 session.Tab();
                 Assert.Equal("George Evans", session.Grid[2, 1].FormattedValue);
@@ -50,8 +38,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void TypeFindQuantityAmountAndPaymentMethodAreReadFromWhatIsTyped()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 session.Type(3, 0, "trav");
                 session.Press(Keys.F3);
                 Assert.Equal("TRV", Row(session, 0).Task.Code);
@@ -71,8 +60,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void AmountSortsAsANumber()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 session.ClickHeader(6);
                 Assert.Equal(new[] { 5m, 12m, 25m, 100m, 125.5m }, Enumerable.Range(0, 5).Select(r => Row(session, r).Amount));
             });
@@ -81,8 +71,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void PersonalIsRefusedOnATypeThatDoesNotAllowIt()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 Action<int, string> choose = (row, expenseType) =>
                 {
                     session.Grid.CurrentCell = session.Grid[8, row];
@@ -103,8 +94,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void TabOffTheLastCellAddsACostRecoveryThatIsSavedWhenLeftAndDeleted()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 session.Grid.CurrentCell = session.Grid[8, 4];
                 Session.Pump();
                 session.Tab();
@@ -127,8 +119,9 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void EditMenuActsOnTheCellBeingEdited()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
+                session.Click("Cost Recoveries");
                 session.Type(4, 0, "Courier");
                 session.Click("Select All");
                 session.Click("Cut");

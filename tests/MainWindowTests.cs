@@ -10,46 +10,38 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void MenusToolBarAndStatusBarAreBuiltFromTheModel()
         {
-            Ui.Run(() =>
+            Ui.Open((server, session) =>
             {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    MenuStrip menu = session.MainForm.MainMenuStrip;
-                    Assert.Equal(new[] { "File", "Edit" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
-                    Assert.Equal(Keys.F5, ((ToolStripMenuItem)session.Item("Refresh")).ShortcutKeys);
-                    Assert.False(session.Item("Undo").Enabled);
-                    Assert.Equal(3, ((ToolStripDropDownItem)session.Item("Staff")).DropDownItems.Count);
-                    Assert.Equal(ImageFactory.ImageList.Images.IndexOfKey("DeleteHS"), session.Item("Delete").ImageIndex);
+                MenuStrip menu = session.MainForm.MainMenuStrip;
+                Assert.Equal(new[] { "File", "Edit" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                Assert.Equal(Keys.F5, ((ToolStripMenuItem)session.Item("Refresh")).ShortcutKeys);
+                Assert.False(session.Item("Undo").Enabled);
+                Assert.Equal(3, ((ToolStripDropDownItem)session.Item("Staff")).DropDownItems.Count);
+                Assert.Equal(ImageFactory.ImageList.Images.IndexOfKey("DeleteHS"), session.Item("Delete").ImageIndex);
 
-                    StatusStrip status = session.MainForm.Controls.OfType<StatusStrip>().Single();
-                    Assert.Equal(new[] { "ToolStripStatusLabel", "ToolStripSeparator", "ToolStripStatusLabel", "ToolStripProgressBar" },
-                                 status.Items.Cast<ToolStripItem>().Select(i => i.GetType().Name));
-                    Assert.Equal("Connected", status.Items[0].Text);
-                    Assert.Equal("Alice Smith", status.Items[2].Text);
-                    Assert.False(status.Items[3].Visible);
+                StatusStrip status = session.MainForm.Controls.OfType<StatusStrip>().Single();
+                Assert.Equal(new[] { "ToolStripStatusLabel", "ToolStripSeparator", "ToolStripStatusLabel", "ToolStripProgressBar" },
+                             status.Items.Cast<ToolStripItem>().Select(i => i.GetType().Name));
+                Assert.Equal("Connected", status.Items[0].Text);
+                Assert.Equal("Alice Smith", status.Items[2].Text);
+                Assert.False(status.Items[3].Visible);
 
-                    session.Application.ChangeEditMenuStatus(true);
-                    Session.Pump();
-                    Assert.True(session.Item("Undo").Enabled);
-                }
+                session.Application.ChangeEditMenuStatus(true);
+                Session.Pump();
+                Assert.True(session.Item("Undo").Enabled);
             });
         }
 
         [Fact]
         public void StatusLabelShowsTheServerGoingAway()
         {
-            Ui.Run(() =>
+            Ui.Open((server, session) =>
             {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    ToolStripItem label = session.MainForm.Controls.OfType<StatusStrip>().Single().Items[0];
-                    server.Stop();
+                ToolStripItem label = session.MainForm.Controls.OfType<StatusStrip>().Single().Items[0];
+                server.Stop();
 
-                    Assert.True(Session.PumpUntil(() => label.Text == "Disconnected"));
-                    Assert.Equal(ImageFactory.ImageList.Images.IndexOfKey("InternetDisconnected"), label.ImageIndex);
-                }
+                Assert.True(Session.PumpUntil(() => label.Text == "Disconnected"));
+                Assert.Equal(ImageFactory.ImageList.Images.IndexOfKey("InternetDisconnected"), label.ImageIndex);
             });
         }
     }

@@ -357,6 +357,21 @@ namespace Leap.Timesheet.Tests
             thread.Start();
         }
 
+        /// <summary>
+        /// Runs a test on the program, started against a server of its own.
+        /// </summary>
+        public static void Open(Action<TestServer, Session> test)
+        {
+            Run(() =>
+            {
+                using (var server = new TestServer())
+                using (var session = new Session(server).Open())
+                {
+                    test(server, session);
+                }
+            });
+        }
+
         public static void Run(Action test)
         {
             Exception failure = null;

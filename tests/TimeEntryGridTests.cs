@@ -13,18 +13,6 @@ namespace Leap.Timesheet.Tests
     /// </summary>
     public class TimeEntryGridTests
     {
-        static void WithGrid(Action<TestServer, Session> test)
-        {
-            Ui.Run(() =>
-            {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    test(server, session);
-                }
-            });
-        }
-
         static TimeEntry Entry(Session session, int row)
         {
             return (TimeEntry)session.Grid.Rows[row].DataBoundItem;
@@ -33,7 +21,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void TypedMatterResolvesItsClientAndTabSkipsTheClientColumn()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Type(1, 2, "1004");
                 session.Tab();
@@ -51,7 +39,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void FindFillsTheMatterFromPartOfAClientsNameAndAnEmptyTaskTakesTheDefault()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Type(1, 2, "riverside");
                 session.Press(Keys.F3);
@@ -66,7 +54,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void ElapsedIsTypedAsDecimalHoursAndShownAsHoursAndMinutes()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Type(5, 1, "1.5");
                 session.Tab();
@@ -81,7 +69,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void MemoExpandsAutoTextAndMarksUnknownWords()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Type(4, 1, "Meeting with counsel xyzzq");
                 Assert.Equal(Color.Red, session.Grid.EditingControl.ForeColor);
@@ -97,7 +85,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void RateComboListsTheStaffMembersRatesAndAChoiceChangesTheRate()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Grid.CurrentCell = session.Grid[6, 1];
                 session.Grid.BeginEdit(false);
@@ -115,7 +103,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void FixedFeeLocksElapsedAndBilledRowsAreGreyAndReadOnly()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Grid[7, 1].Value = true;
                 session.Grid.Invalidate();
@@ -135,7 +123,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void TabOffTheLastCellAddsAnEntryAndLeavingAnEditedRowSavesIt()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Grid.CurrentCell = session.Grid[7, 7];
                 Session.Pump();
@@ -156,7 +144,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void DeleteRemovesTheSelectedRowsButNotBilledOnes()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Grid.ClearSelection();
                 session.Grid.Rows[5].Selected = true;
@@ -173,7 +161,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void RowHeaderDoubleClickStartsTheTimerAndAnotherPausesIt()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.DoubleClickRowHeader(1);
                 Assert.Equal(TimeEntryTimerState.Play, Entry(session, 1).TimerState);
@@ -191,7 +179,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void HeaderClickSortsAscendingThenDescendingAndNumbersAsNumbers()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 Entry(session, 0).Matter = Matter.Parse("99");
                 session.ClickHeader(1);
@@ -206,7 +194,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void EditMenuActsOnTheCellBeingEditedAndIsDisabledOnReadOnlyCells()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Type(4, 1, "Letter to the bank");
                 Assert.True(session.Item("Cut").Enabled);
@@ -225,7 +213,7 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void RefreshReloadsTheEntriesAndKeepsTheCursorOnItsRow()
         {
-            WithGrid((server, session) =>
+            Ui.Open((server, session) =>
             {
                 session.Grid.CurrentCell = session.Grid[4, 2];
                 Session.Pump();

@@ -12,68 +12,56 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void IncompleteSheetHoldsTheUsersIncompleteEntriesAndATabShowsItsGrid()
         {
-            Ui.Run(() =>
+            Ui.Open((server, session) =>
             {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    Assert.True(((ToolStripButton)session.Item<HeaderToolStrip>("Alice Smith")).Checked);
-                    session.Click(session.Item<HeaderToolStrip>("Incomplete"));
+                Assert.True(((ToolStripButton)session.Item<HeaderToolStrip>("Alice Smith")).Checked);
+                session.Click(session.Item<HeaderToolStrip>("Incomplete"));
 
-                    Assert.IsType<WorksheetIncomplete>(session.Sheet);
-                    Assert.Equal(2, session.Grid.RowCount);
-                    Assert.True(session.MainForm.GridViewPanel.Controls.Contains(session.Grid));
-                    Assert.True(((ToolStripButton)session.Item<HeaderToolStrip>("Incomplete")).Checked);
-                }
+                Assert.IsType<WorksheetIncomplete>(session.Sheet);
+                Assert.Equal(2, session.Grid.RowCount);
+                Assert.True(session.MainForm.GridViewPanel.Controls.Contains(session.Grid));
+                Assert.True(((ToolStripButton)session.Item<HeaderToolStrip>("Incomplete")).Checked);
             });
         }
 
         [Fact]
         public void StaffMemberOpensInANewTabAndCloseRemovesItButNeverTheUsersOwn()
         {
-            Ui.Run(() =>
+            Ui.Open((server, session) =>
             {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    session.Click(session.Item<SheetViewToolStrip>("Ben Jones"));
-                    Assert.True(Session.PumpUntil(() => session.Application.Worksheets.Count() == 3));
-                    Assert.Equal("Ben Jones", session.Sheet.Name);
-                    Assert.Equal(4, session.Grid.RowCount);
-                    DataGridView bensGrid = session.Grid;
+                session.Click(session.Item<SheetViewToolStrip>("Ben Jones"));
+                Assert.True(Session.PumpUntil(() => session.Application.Worksheets.Count() == 3));
+                Assert.Equal("Ben Jones", session.Sheet.Name);
+                Assert.Equal(4, session.Grid.RowCount);
+                DataGridView bensGrid = session.Grid;
 
-                    session.Click("Close Worksheet");
-                    Assert.Equal(2, session.Application.Worksheets.Count());
-                    Assert.False(session.MainForm.GridViewPanel.Controls.Contains(bensGrid));
-                    Assert.Equal("Alice Smith", session.Sheet.Name);
+                session.Click("Close Worksheet");
+                Assert.Equal(2, session.Application.Worksheets.Count());
+                Assert.False(session.MainForm.GridViewPanel.Controls.Contains(bensGrid));
+                Assert.Equal("Alice Smith", session.Sheet.Name);
 
-                    session.Click("Close Worksheet");
-                    Assert.Equal(2, session.Application.Worksheets.Count());
-                    Assert.Equal(new[] { "Alice Smith", "Incomplete" }, session.MainForm.WorksheetBarPanel.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Select(i => i.Text));
-                }
+                session.Click("Close Worksheet");
+                Assert.Equal(2, session.Application.Worksheets.Count());
+                Assert.Equal(new[] { "Alice Smith", "Incomplete" }, session.MainForm.WorksheetBarPanel.Controls.OfType<ToolStrip>().Single().Items.Cast<ToolStripItem>().Select(i => i.Text));
             });
         }
 
         [Fact]
         public void ViewBarSwitchesEverySheetBetweenTimeEntriesAndCostRecoveries()
         {
-            Ui.Run(() =>
+            Ui.Open((server, session) =>
             {
-                using (var server = new TestServer())
-                using (var session = new Session(server).Open())
-                {
-                    session.Click("Cost Recoveries");
-                    Assert.Equal(9, session.Grid.ColumnCount);
-                    Assert.Equal(5, session.Grid.RowCount);
-                    Assert.Same(session.Application.CostRecoveryGridView, session.Sheet.WorksheetGridViews.ViewSelected);
+                session.Click("Cost Recoveries");
+                Assert.Equal(9, session.Grid.ColumnCount);
+                Assert.Equal(5, session.Grid.RowCount);
+                Assert.Same(session.Application.CostRecoveryGridView, session.Sheet.WorksheetGridViews.ViewSelected);
 
-                    session.Click(session.Item<HeaderToolStrip>("Incomplete"));
-                    Assert.Equal(9, session.Grid.ColumnCount);
+                session.Click(session.Item<HeaderToolStrip>("Incomplete"));
+                Assert.Equal(9, session.Grid.ColumnCount);
 
-                    session.Click("Time Entries");
-                    Assert.Equal(8, session.Grid.ColumnCount);
-                    Assert.Equal(2, session.Grid.RowCount);
-                }
+                session.Click("Time Entries");
+                Assert.Equal(8, session.Grid.ColumnCount);
+                Assert.Equal(2, session.Grid.RowCount);
             });
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace Leap.Timesheet.Grid
@@ -34,13 +35,13 @@ namespace Leap.Timesheet.Grid
         }
 
         /// <summary>
-        /// Text columns get cells that raise CellParsing, which Mono does not raise itself.
+        /// Text columns get the grid's text cells, which raise CellParsing: Mono does not.
         /// </summary>
         protected override void OnColumnAdded(DataGridViewColumnEventArgs e)
         {
             if (IsMono && e.Column.CellTemplate != null && e.Column.CellTemplate.GetType() == typeof(DataGridViewTextBoxCell))
             {
-                e.Column.CellTemplate = new ParsingTextBoxCell { Style = e.Column.CellTemplate.Style };
+                e.Column.CellTemplate = new TimesheetTextBoxCell { Style = e.Column.CellTemplate.Style };
             }
             base.OnColumnAdded(e);
         }
@@ -188,11 +189,27 @@ namespace Leap.Timesheet.Grid
     }
 
     /// <summary>
-    /// A text cell whose edited text is parsed through the grid's CellParsing first: Mono commits
-    /// an edit without raising it.
+    /// The grid's text cell. On Mono it does what the framework does elsewhere: an edit is parsed
+    /// through the grid's CellParsing first, and edited in a control of the cell's EditType (Mono's
+    /// text cell keeps a text box of its own, whatever EditType says).
     /// </summary>
-    public class ParsingTextBoxCell : DataGridViewTextBoxCell
+    public class TimesheetTextBoxCell : DataGridViewTextBoxCell
     {
+        static readonly FieldInfo EditingControl = typeof(DataGridViewTextBoxCell).GetField("editingControl", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+        {
+            if (EditingControl != null)
+            {
+                var control = EditingControl.GetValue(this) as Control;
+                if (control == null || control.IsDisposed || control.GetType() != EditType)
+                {
+                    EditingControl.SetValue(this, Activator.CreateInstance(EditType));
+                }
+            }
+            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+        }
+
         public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
         {
             var grid = DataGridView as TimesheetDataGridView;

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Windows.Forms;
 using Leap.Timesheet.Grid;
 
@@ -15,39 +14,11 @@ namespace Leap.Timesheet.Common.Controls
         }
     }
 
-    public class FindButtonTextBoxCell : ParsingTextBoxCell
+    public class FindButtonTextBoxCell : TimesheetTextBoxCell
     {
         public override Type EditType
         {
             get { return typeof(FindTextBox); }
-        }
-
-        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
-        {
-            EditingControls.Attach(this);
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
-        }
-    }
-
-    /// <summary>
-    /// Mono's text box cell edits in a control of its own, whatever its EditType says: the cell is
-    /// handed a control of its EditType before it is edited. Elsewhere EditType is used as it is.
-    /// </summary>
-    internal static class EditingControls
-    {
-        static readonly FieldInfo EditingControl = typeof(DataGridViewTextBoxCell).GetField("editingControl", BindingFlags.NonPublic | BindingFlags.Instance);
-
-        public static void Attach(DataGridViewTextBoxCell cell)
-        {
-            if (EditingControl == null)
-            {
-                return;
-            }
-            var control = EditingControl.GetValue(cell) as Control;
-            if (control == null || control.IsDisposed || control.GetType() != cell.EditType)
-            {
-                EditingControl.SetValue(cell, Activator.CreateInstance(cell.EditType));
-            }
         }
     }
 
@@ -100,17 +71,11 @@ namespace Leap.Timesheet.Common.Controls
         }
     }
 
-    public class MemoCell : ParsingTextBoxCell
+    public class MemoCell : TimesheetTextBoxCell
     {
         public override Type EditType
         {
             get { return typeof(MemoTextBox); }
-        }
-
-        public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
-        {
-            EditingControls.Attach(this);
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
         }
     }
 
