@@ -318,7 +318,8 @@ namespace Leap.Timesheet.ObjectModel
 
         /// <summary>
         /// Saves the unsaved rows, then downloads the active worksheet's staff member's entries
-        /// again, with the status bar's progress bar showing.
+        /// again, with the status bar's progress bar showing. A running timer is paused, as its
+        /// entry is replaced by the one downloaded.
         /// </summary>
         void Refresh()
         {
@@ -329,6 +330,7 @@ namespace Leap.Timesheet.ObjectModel
             }
             Raise(LeavingTimeEntryCell);
             Raise(LeavingCostRecoveryCell);
+            PauseTimer();
             _progressBar.Value = 0;
             _progressBar.Visible = true;
             List<RowBase> unsaved = UnsavedRows.ToList();
