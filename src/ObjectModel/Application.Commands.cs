@@ -352,14 +352,7 @@ namespace Leap.Timesheet.ObjectModel
             {
                 for (int i = 0; i < unsaved.Count; i++)
                 {
-                    if (result.Item1[i] != null)
-                    {
-                        unsaved[i].Saved((int)result.Item1[i].Attribute("id"), (string)result.Item1[i].Attribute("code"));
-                    }
-                    else
-                    {
-                        unsaved[i].NotSaved();
-                    }
+                    Answered(unsaved[i], result.Item1[i]);
                 }
                 _progressBar.Value = 75;
                 ApplyDownload(result.Item2, staffId, unsaved.Where(r => r.IsDirty).ToList());
@@ -397,6 +390,21 @@ namespace Leap.Timesheet.ObjectModel
         }
 
         /// <summary>
+        /// Stores the server's answer to a save of the row; no answer leaves it unsaved.
+        /// </summary>
+        static void Answered(RowBase row, XElement saved)
+        {
+            if (saved != null)
+            {
+                row.Saved((int)saved.Attribute("id"), (string)saved.Attribute("code"));
+            }
+            else
+            {
+                row.NotSaved();
+            }
+        }
+
+        /// <summary>
         /// Saves the unsaved rows and quits.
         /// </summary>
         void Exit()
@@ -407,14 +415,7 @@ namespace Leap.Timesheet.ObjectModel
             {
                 XElement saved = TrySave(ServerData.Write(row));
                 row.IsDirty = false;
-                if (saved != null)
-                {
-                    row.Saved((int)saved.Attribute("id"), (string)saved.Attribute("code"));
-                }
-                else
-                {
-                    row.NotSaved();
-                }
+                Answered(row, saved);
             }
             System.Windows.Forms.Application.Exit();
         }

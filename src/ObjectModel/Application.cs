@@ -204,12 +204,13 @@ namespace Leap.Timesheet.ObjectModel
             }
 
             Func<int, Staff> staff = id => _staff.FirstOrDefault(s => s.Id == id) ?? new Staff { Id = id };
+            Func<RowBase, bool> kept = row => !unsaved.Any(u => u.Id > 0 && u.Id == row.Id && u.GetType() == row.GetType());
             _timeEntries.RemoveAll(e => e.Staff.Id == staffId);
-            _timeEntries.AddRange(download.Elements("timeEntry").Select(e => ServerData.ReadTimeEntry(this, e, staff)).Where(e => !unsaved.Any(u => u.Id > 0 && u.Id == e.Id)));
-            _timeEntries.AddRange(unsaved.OfType<TimeEntry>());
+            _timeEntries.AddRange(download.Elements("timeEntry").Select(e => ServerData.ReadTimeEntry(this, e, staff)).Where(e => kept(e)));
+            _timeEntries.AddRange(unsaved.OfType<TimeEntry>().Where(e => e.Staff.Id == staffId));
             if (staffId == User.Id)
             {
-                var costRecoveries = download.Elements("costRecovery").Select(e => ServerData.ReadCostRecovery(this, e, staff)).Where(c => !unsaved.Any(u => u.Id > 0 && u.Id == c.Id)).ToList();
+                var costRecoveries = download.Elements("costRecovery").Select(e => ServerData.ReadCostRecovery(this, e, staff)).Where(c => kept(c));
                 CostRecoveryGridView.LoadRows(costRecoveries.Concat(unsaved.OfType<CostRecovery>()).Cast<IRow>().ToList());
             }
         }
