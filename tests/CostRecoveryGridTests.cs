@@ -92,7 +92,7 @@ namespace Leap.Timesheet.Tests
         }
 
         [Fact]
-        public void TabOffTheLastCellAddsACostRecoveryThatIsSavedWhenLeftAndDeleted()
+        public void TabOffTheLastCellAddsACostRecoveryThatIsSavedWhenLeftAndDeletedAfterEscape()
         {
             Ui.Open((server, session) =>
             {
@@ -108,11 +108,15 @@ namespace Leap.Timesheet.Tests
                 session.Type(4, 0, "Copies of the trust deed");
                 Assert.True(Session.PumpUntil(() => server.Elements("costRecovery").Any(e => (string)e.Attribute("memo") == "Company search")));
 
-                session.Grid.ClearSelection();
-                session.Grid.Rows[5].Selected = true;
+                session.Type(4, 5, "Company search");
+                session.Press(Keys.Escape);
                 session.Click("Delete");
                 Assert.True(Session.PumpUntil(() => !server.Elements("costRecovery").Any(e => (string)e.Attribute("memo") == "Company search")));
                 Assert.Equal(5, session.Grid.RowCount);
+
+                session.Grid.CurrentCell = session.Grid[4, 1];
+                Session.Pump();
+                Assert.Same(Row(session, 1), session.Application.CostRecoveryGridView.ActiveRow);
             });
         }
 

@@ -14,15 +14,19 @@ namespace Leap.Timesheet.Tests
                 using (var server = new TestServer())
                 using (var session = new Session(server))
                 {
-                    session.StartupUI.Passwords.Clear();
-                    session.StartupUI.Passwords.Enqueue("wrong");
-                    session.StartupUI.Passwords.Enqueue("alice");
+                    session.Answers.Enqueue(Session.Answer("", ""));
+                    session.Answers.Enqueue(Session.Answer());
+                    session.Answers.Enqueue(Session.Answer("127.0.0.1", server.Port.ToString()));
+                    session.Answers.Enqueue(Session.Answer("asmith", "wrong"));
+                    session.Answers.Enqueue(Session.Answer());
+                    session.Answers.Enqueue(Session.Answer("asmith", "alice"));
+                    session.Answers.Enqueue(Session.Answer());
                     session.Open();
 
-                    Assert.Equal(new[] { "settings", "login", "message:Login", "login", "days" }, session.StartupUI.Shown);
+                    Assert.Equal(new[] { "ServerSettingsDialog", "MessageBoxForm", "LoginDialog", "StartupMessageDialog", "LoginDialog", "DownloadSettingsDialog" }, session.Shown);
                     Assert.Equal(2, session.Application.Worksheets.Count());
                     Assert.IsType<WorksheetStaff>(session.Sheet);
-                    Assert.Equal(8, session.Grid.RowCount);
+                    Assert.Equal(5, session.Grid.RowCount);
                 }
             });
         }
@@ -38,18 +42,20 @@ namespace Leap.Timesheet.Tests
                     using (new Session(server, settings).Open())
                     {
                     }
-                    using (var session = new Session(server, settings).Open())
+                    using (var session = new Session(server, settings))
                     {
-                        Assert.Equal(new[] { "login" }, session.StartupUI.Shown);
+                        session.Answers.Enqueue(Session.Answer("asmith", "alice"));
+                        session.Open();
+                        Assert.Equal(new[] { "LoginDialog" }, session.Shown);
                         Assert.Equal("asmith", session.Application.LaLocalSettings.CurrentUser);
                     }
 
                     server.Stop();
                     using (var session = new Session(server, settings))
                     {
-                        session.StartupUI.Ports.Clear();
-                        Assert.False(session.Application.Startup());
-                        Assert.Equal(new[] { "message:Server", "settings" }, session.StartupUI.Shown);
+                        session.Answers.Enqueue(Session.Answer());
+                        Assert.Null(session.Start());
+                        Assert.Equal(new[] { "StartupMessageDialog", "ServerSettingsDialog" }, session.Shown);
                     }
                 }
             });
@@ -63,9 +69,9 @@ namespace Leap.Timesheet.Tests
                 using (var server = new TestServer())
                 using (var session = new Session(server))
                 {
-                    session.StartupUI.Passwords.Clear();
-                    Assert.False(session.Application.Startup());
-                    Assert.Equal(new[] { "settings", "login" }, session.StartupUI.Shown);
+                    session.Answers.Enqueue(Session.Answer("127.0.0.1", server.Port.ToString()));
+                    Assert.Null(session.Start());
+                    Assert.Equal(new[] { "ServerSettingsDialog", "LoginDialog" }, session.Shown);
                 }
             });
         }

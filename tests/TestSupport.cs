@@ -11,7 +11,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Leap.Timesheet.ObjectModel;
-using Leap.Timesheet.ObjectModel.Interface;
 using Leap.Timesheet.Shell;
 using Xunit;
 using Application = Leap.Timesheet.ObjectModel.Application;
@@ -76,98 +75,97 @@ namespace Leap.Timesheet.Tests
     }
 
     /// <summary>
-    /// Answers the start-up's dialogs from a script and records what was shown.
-    /// </summary>
-    internal sealed class ScriptedStartupUI : IStartupUIService
-    {
-        readonly Application _application;
-
-        public ScriptedStartupUI(Application application)
-        {
-            _application = application;
-        }
-
-        /// <summary>
-        /// The answers to the server settings dialog, one a time; none left is Cancel.
-        /// </summary>
-        public readonly Queue<int> Ports = new Queue<int>();
-
-        /// <summary>
-        /// The passwords typed into the login dialog, one a time; none left is Cancel.
-        /// </summary>
-        public readonly Queue<string> Passwords = new Queue<string>();
-
-        public readonly List<string> Shown = new List<string>();
-        public string UserName = "asmith";
-
-        public bool ShowLacServerSettingPanel()
-        {
-            Shown.Add("settings");
-            if (Ports.Count == 0)
-            {
-                return false;
-            }
-            _application.ServerSettings.Address = "127.0.0.1";
-            _application.ServerSettings.Port = Ports.Dequeue();
-            return true;
-        }
-
-        public LoginResult ShowLogInPanel()
-        {
-            Shown.Add("login");
-            return Passwords.Count == 0 ? null : new LoginResult { UserName = UserName, Password = Passwords.Dequeue() };
-        }
-
-        public int ShowDownloadSettingPanel()
-        {
-            Shown.Add("days");
-            return 30;
-        }
-
-        public void ShowMessagePanel(string heading, string message)
-        {
-            Shown.Add("message:" + heading);
-        }
-
-        public void ShowProgressWindow()
-        {
-        }
-
-        public void CloseProgressWindow()
-        {
-        }
-
-        public void UpdateProgressBar(int progress, string message)
-        {
-        }
-
-        public void SetProgressWindowVisible(bool visible)
-        {
-        }
-    }
-
-    /// <summary>
-    /// The program put together as Program.Main does, with scripted start-up dialogs, local
-    /// settings in a folder of its own, and the main window shown.
+    /// The program started as Program.Main starts it, with local settings in a folder of its own
+    /// and the main window shown. The start-up's dialogs are answered from Answers as they open.
     /// </summary>
     internal sealed class Session : IDisposable
     {
+        readonly System.Windows.Forms.Timer _answering = new System.Windows.Forms.Timer { Interval = 50 };
+        readonly List<Form> _seen = new List<Form>();
+        readonly List<Form> _busy = new List<Form>();
+
         public Session(TestServer server, string settingsFolder = null)
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", settingsFolder ?? NewFolder());
+            Server = server;
             MainForm = new MainForm();
-            Application = new Application();
-            StartupUI = new ScriptedStartupUI(Application);
-            Application.StartupUI = StartupUI;
-            Controller = new UIController(MainForm, Application);
-            StartupUI.Ports.Enqueue(server.Port);
-            StartupUI.Passwords.Enqueue("alice");
+            _answering.Tick += AnswerDialog;
         }
 
+        public TestServer Server { get; private set; }
         public MainForm MainForm { get; private set; }
         public Application Application { get; private set; }
-        public ScriptedStartupUI StartupUI { get; private set; }
-        public UIController Controller { get; private set; }
+
+        /// <summary>
+        /// The answers to the dialogs, one a dialog as it opens, or again when it stays open; none
+        /// left is Cancel.
+        /// </summary>
+        public readonly Queue<Action<Form>> Answers = new Queue<Action<Form>>();
+
+        /// <summary>
+        /// The type names of the dialogs in the order they opened.
+        /// </summary>
+        public readonly List<string> Shown = new List<string>();
+
+        /// <summary>
+        /// Fills a dialog's text boxes in order and presses OK.
+        /// </summary>
+        public static Action<Form> Answer(params string[] texts)
+        {
+            return form =>
+            {
+                TextBox[] boxes = Controls(form).OfType<TextBox>().ToArray();
+                for (int i = 0; i < texts.Length; i++)
+                {
+                    boxes[i].Text = texts[i];
+                }
+                Press(form, "OK");
+            };
+        }
+
+        public static void Press(Form form, string button)
+        {
+            Controls(form).OfType<System.Windows.Forms.Button>().First(b => b.Text == button).PerformClick();
+        }
+
+        void AnswerDialog(object sender, EventArgs e)
+        {
+            Form dialog = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !_busy.Contains(f));
+            if (dialog == null)
+            {
+                return;
+            }
+            if (!_seen.Contains(dialog))
+            {
+                _seen.Add(dialog);
+                Shown.Add(dialog.GetType().Name);
+            }
+            // The answer runs after the tick: Mono ticks no timer again while its tick runs, and
+            // an answer can open a dialog of its own.
+            _busy.Add(dialog);
+            Action<Form> answer = Answers.Count > 0 ? Answers.Dequeue() : form => Press(form, "Cancel");
+            dialog.BeginInvoke(new Action(() =>
+            {
+                answer(dialog);
+                _busy.Remove(dialog);
+            }));
+        }
+
+        /// <summary>
+        /// Starts up as Program.Main does; null when the start-up was cancelled.
+        /// </summary>
+        public Application Start()
+        {
+            _answering.Start();
+            try
+            {
+                return Application = Program.Start(MainForm);
+            }
+            finally
+            {
+                _answering.Stop();
+            }
+        }
 
         public static string NewFolder()
         {
@@ -177,13 +175,22 @@ namespace Leap.Timesheet.Tests
         }
 
         /// <summary>
-        /// Starts up, opens the main window with the worksheets, and gives focus to the grid.
+        /// Starts up, as a first start that downloads 30 days unless other answers are given, opens the main window with the
+        /// worksheets, and gives focus to the grid.
         /// </summary>
         public Session Open()
         {
-            Assert.True(Application.Startup());
-            Controller.Initialise();
-            Application.OpenWorksheets();
+            if (Answers.Count == 0)
+            {
+                Answers.Enqueue(Answer("127.0.0.1", Server.Port.ToString()));
+                Answers.Enqueue(Answer("asmith", "alice"));
+                Answers.Enqueue(form =>
+                {
+                    Controls(form).OfType<NumericUpDown>().Single().Value = 30;
+                    Press(form, "OK");
+                });
+            }
+            Assert.NotNull(Start());
             MainForm.Show();
             Pump();
             Grid.Focus();
@@ -307,6 +314,11 @@ namespace Leap.Timesheet.Tests
             Click(Item(text));
         }
 
+        static IEnumerable<Control> Controls(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+        }
+
         static IEnumerable<ToolStrip> Strips(Control control)
         {
             var strip = control as ToolStrip;
@@ -332,6 +344,7 @@ namespace Leap.Timesheet.Tests
 
         public void Dispose()
         {
+            _answering.Dispose();
             MainForm.Dispose();
         }
     }

@@ -142,12 +142,13 @@ namespace Leap.Timesheet.Tests
         }
 
         [Fact]
-        public void DeleteRemovesTheSelectedRowsButNotBilledOnes()
+        public void DeleteRemovesTheRowBeingEditedButNotBilledOnesAndTheNextRowTakesItsPlace()
         {
             Ui.Open((server, session) =>
             {
-                session.Grid.ClearSelection();
-                session.Grid.Rows[5].Selected = true;
+                ViewGrid view = session.Sheet.WorksheetGridViews.TimeEntryGrid;
+                string nextMemo = Entry(session, 6).Memo;
+                session.Type(4, 5, Entry(session, 5).Memo);
                 session.Grid.Rows[7].Selected = true;
                 session.Click("Delete");
 
@@ -155,6 +156,12 @@ namespace Leap.Timesheet.Tests
                 Assert.Equal(7, session.Grid.RowCount);
                 Assert.True(Entry(session, 6).IsReadOnly);
                 Assert.Equal(7, server.Elements("timeEntry").Count(e => (int)e.Attribute("staff") == 1));
+                Assert.Same(Entry(session, 5), view.ActiveRow);
+                Assert.Equal(nextMemo, Entry(session, 5).Memo);
+
+                session.Grid.CurrentCell = session.Grid[4, 2];
+                Session.Pump();
+                Assert.Same(Entry(session, 2), view.ActiveRow);
             });
         }
 

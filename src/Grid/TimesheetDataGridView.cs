@@ -135,9 +135,23 @@ namespace Leap.Timesheet.Grid
             }
         }
 
+        /// <summary>
+        /// Mono's Escape cancels the edit but leaves the focus in the editor it takes away, where a
+        /// click on the grid does not take it back: the grid takes it, as it does elsewhere.
+        /// </summary>
         protected override bool ProcessDialogKey(Keys keyData)
         {
-            return keyData == Keys.Tab ? ProcessTab() : base.ProcessDialogKey(keyData);
+            if (keyData == Keys.Tab)
+            {
+                return ProcessTab();
+            }
+            bool editing = IsCurrentCellInEditMode;
+            bool processed = base.ProcessDialogKey(keyData);
+            if (IsMono && keyData == Keys.Escape && editing)
+            {
+                Focus();
+            }
+            return processed;
         }
 
         protected override bool ProcessDataGridViewKey(KeyEventArgs e)

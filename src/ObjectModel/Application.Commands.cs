@@ -285,6 +285,8 @@ namespace Leap.Timesheet.ObjectModel
 
         /// <summary>
         /// Deletes the rows selected in the current view, here and on the server; billed rows stay.
+        /// The selection is taken before the grid commits its edit, as the time entry grid
+        /// deselects the cell it validates.
         /// </summary>
         void Delete()
         {
@@ -294,9 +296,10 @@ namespace Leap.Timesheet.ObjectModel
                 return;
             }
             bool costRecoveries = WorksheetViewBar.CurrentView == Types.CostRecovery;
-            Raise(costRecoveries ? LeavingCostRecoveryCell : LeavingTimeEntryCell);
             ViewMatterInfo current = costRecoveries ? (ViewMatterInfo)CostRecoveryGridView : worksheet.WorksheetGridViews.TimeEntryGrid;
-            foreach (RowBase row in current.GetSelectedRows().OfType<RowBase>().Where(r => !r.IsReadOnly).ToList())
+            List<RowBase> rows = current.GetSelectedRows().OfType<RowBase>().Where(r => !r.IsReadOnly).ToList();
+            Raise(costRecoveries ? LeavingCostRecoveryCell : LeavingTimeEntryCell);
+            foreach (RowBase row in rows)
             {
                 if (row.Id > 0)
                 {

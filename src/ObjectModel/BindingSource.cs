@@ -38,6 +38,30 @@ namespace Leap.Timesheet.ObjectModel
             return base.Add(value);
         }
 
+        /// <summary>
+        /// Mono moves the current cell off a removed row after the item has left the list but
+        /// before its row leaves the grid, so the cell it enters, and edits, shows the item after
+        /// the one it stands for: the grid leaves the row first, and enters the row that takes its
+        /// place once it is gone.
+        /// </summary>
+        public override void Remove(object value)
+        {
+            DataGridViewCell current = _dataGridView.CurrentCell;
+            if (!Grid.TimesheetDataGridView.IsMono || current == null || current.OwningRow.DataBoundItem != value)
+            {
+                base.Remove(value);
+                return;
+            }
+            int column = current.ColumnIndex;
+            int row = current.RowIndex;
+            _dataGridView.CurrentCell = null;
+            base.Remove(value);
+            if (_dataGridView.RowCount > 0)
+            {
+                _dataGridView.CurrentCell = _dataGridView[column, Math.Min(row, _dataGridView.RowCount - 1)];
+            }
+        }
+
         protected override void OnListChanged(ListChangedEventArgs e)
         {
             base.OnListChanged(e);
