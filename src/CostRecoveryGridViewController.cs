@@ -1016,9 +1016,19 @@ namespace Leap.Timesheet.Shell
                 var cr1 = (CostRecovery)(x);
                 var cr2 = (CostRecovery)(y);
 
-                string s1 = cr1.GetValue(_propertyName, _format), s2 = cr2.GetValue(_propertyName, _format);
-                decimal d1, d2;
-                int result = decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2) ? d1.CompareTo(d2) : String.Compare(s1, s2);
+                string s1 = cr1.GetValue(_propertyName, _format);
+                string s2 = cr2.GetValue(_propertyName, _format);
+                decimal d1;
+                decimal d2;
+                int result;
+                if (decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2))
+                {
+                    result = d1.CompareTo(d2);
+                }
+                else
+                {
+                    result = String.Compare(s1, s2);
+                }
 
                 return result * sortOrderModifier;
             }

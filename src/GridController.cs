@@ -1828,11 +1828,21 @@ namespace Leap.Timesheet.Shell
 				// The comparison is on the formatted strings; strings that both read as numbers
 				// compare as numbers. Date columns use the "yyyy/MM/dd" format: zero-padded
 				// year-first text orders the same way as the dates do.
-				string s1 = te1.GetValue(_propertyName, _format), s2 = te2.GetValue(_propertyName, _format);
-				decimal d1, d2;
-				int result = decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2) ? d1.CompareTo(d2) : string.Compare(s1, s2);
-				// Multiplying by -1 reverses the ordinal result for descending order; an equal
-				// pair stays 0.
+				string s1 = te1.GetValue(_propertyName, _format);
+				string s2 = te2.GetValue(_propertyName, _format);
+				decimal d1;
+				decimal d2;
+				int result;
+				if (decimal.TryParse(s1, out d1) && decimal.TryParse(s2, out d2))
+				{
+					result = d1.CompareTo(d2);
+				}
+				else
+				{
+					result = string.Compare(s1, s2);
+				}
+				// Multiplying by -1 reverses the result for descending order; an equal pair stays
+				// 0.
 				return result * sortOrderModifier;
 			}
 

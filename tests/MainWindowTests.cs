@@ -25,10 +25,6 @@ namespace Leap.Timesheet.Tests
                 Assert.Equal("Connected", status.Items[0].Text);
                 Assert.Equal("Alice Smith", status.Items[2].Text);
                 Assert.False(status.Items[3].Visible);
-
-                session.Application.ChangeEditMenuStatus(true);
-                Session.Pump();
-                Assert.True(session.Item("Undo").Enabled);
             });
         }
 

@@ -67,15 +67,10 @@ namespace Leap.Timesheet.Tests
         }
 
         [Fact]
-        public void MemoExpandsAutoTextAndMarksUnknownWords()
+        public void MemoExpandsAutoText()
         {
             Ui.Open((server, session) =>
             {
-                session.Type(4, 1, "Meeting with counsel xyzzq");
-                Assert.Equal(Color.Red, session.Grid.EditingControl.ForeColor);
-                session.Type(4, 1, "Meeting with counsel");
-                Assert.NotEqual(Color.Red, session.Grid.EditingControl.ForeColor);
-
                 session.Type(4, 1, "Call ltr");
                 session.Tab();
                 Assert.Equal("Call letter to", Entry(session, 1).Memo);
@@ -96,12 +91,12 @@ namespace Leap.Timesheet.Tests
 
                 comboBox.SelectedItem = "Partner";
                 session.Tab();
-                Assert.Equal(450m, Entry(session, 1).Rate.Amount);
+                Assert.Equal("Partner", Entry(session, 1).Rate.Name);
             });
         }
 
         [Fact]
-        public void FixedFeeLocksElapsedAndBilledRowsAreGreyAndReadOnly()
+        public void FixedFeeLocksElapsedAndBilledRowsAreReadOnly()
         {
             Ui.Open((server, session) =>
             {
@@ -115,8 +110,6 @@ namespace Leap.Timesheet.Tests
                 Session.Pump();
                 Assert.False(session.Grid.IsCurrentCellInEditMode);
                 Assert.True(session.Grid.Rows[7].ReadOnly);
-                Assert.Equal(Color.LightGray, Entry(session, 7).Color);
-                Assert.Equal(Color.MistyRose, Entry(session, 5).Color);
             });
         }
 

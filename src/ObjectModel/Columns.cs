@@ -55,13 +55,11 @@ namespace Leap.Timesheet.ObjectModel
         public IList DataSource { get; private set; }
 
         /// <summary>
-        /// The item last chosen in the combo box, or null.
+        /// The grids tell the column of the item chosen in its combo box; the choice reaches the
+        /// row through the cell's binding.
         /// </summary>
-        public object SelectedItem { get; private set; }
-
         public void SelectIndex(int index)
         {
-            SelectedItem = index >= 0 && index < DataSource.Count ? DataSource[index] : null;
         }
     }
 

@@ -111,7 +111,6 @@ namespace Leap.Timesheet.ObjectModel
     public class Rate
     {
         public string Name { get; set; }
-        public decimal Amount { get; set; }
     }
 
     public class Staff
@@ -125,10 +124,5 @@ namespace Leap.Timesheet.ObjectModel
         public string Login { get; set; }
         public string Name { get; set; }
         public List<Rate> Rates { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

@@ -108,7 +108,7 @@ namespace Leap.Timesheet.ObjectModel
         public static Staff ReadStaff(XElement element)
         {
             var staff = new Staff { Id = (int)element.Attribute("id"), Login = (string)element.Attribute("login"), Name = (string)element.Attribute("name") };
-            staff.Rates.AddRange(element.Elements("rate").Select(r => new Rate { Name = (string)r.Attribute("name"), Amount = (decimal)r.Attribute("amount") }));
+            staff.Rates.AddRange(element.Elements("rate").Select(r => new Rate { Name = (string)r.Attribute("name") }));
             return staff;
         }
 
