@@ -367,8 +367,7 @@ namespace Leap.Timesheet.Shell
         }
 
         /// <summary>
-        /// Captures the current position before the reload. The row UUID is kept only when none was
-        /// remembered already, so a position saved on leave takes priority over the current cell.
+        /// Captures the current position before the reload.
         /// </summary>
         void CostRecoveryGridView_RowsLoaded(object sender, EventArgs e)
         {
@@ -382,7 +381,7 @@ namespace Leap.Timesheet.Shell
                 {
                     var currentRow = (CostRecovery)DataGridView.Rows[DataGridView.CurrentCell.RowIndex].DataBoundItem;
 
-                    if (string.IsNullOrEmpty(_currentRowUUID) && currentRow != null)
+                    if (currentRow != null)
                     {
                         _currentRowUUID = currentRow.UUIDString;
                     }

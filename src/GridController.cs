@@ -148,14 +148,14 @@ namespace Leap.Timesheet.Shell
         private void ViewGrid_RowsLoaded(object sender, EventArgs e)
         {
             // The current position is remembered before the rebind so that LoadRowsImpl can
-            // restore it by UUID. A UUID that was already saved is kept.
+            // restore it by UUID.
             if (DataGridView.Rows != null && DataGridView.CurrentCell != null)
             {
                 _currentColumnIndex = DataGridView.CurrentCell.ColumnIndex;
                 if ((DataGridView.Rows.Count > DataGridView.CurrentCell.RowIndex))
                 {
                     TimeEntry ent = (TimeEntry)DataGridView.Rows[DataGridView.CurrentCell.RowIndex].DataBoundItem;
-                    if ((String.IsNullOrEmpty(_currentRowUUID)) && (ent != null))
+                    if (ent != null)
                     {
                         _currentRowUUID = ent.UUIDString;
                     }                    

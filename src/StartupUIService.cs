@@ -57,10 +57,12 @@ namespace Leap.Timesheet.Shell
         public bool ShowLacServerSettingPanel()
         {
             var serverSetting = _application.ServerSettings;
-            var serverSettingsDialog = new ServerSettingsDialog(serverSetting);
-            // Only an OK result counts as accepted; closing or cancelling returns false.
-            var result = serverSettingsDialog.ShowDialog(_owner) == System.Windows.Forms.DialogResult.OK;
-            return result;
+            using (var serverSettingsDialog = new ServerSettingsDialog(serverSetting))
+            {
+                // Only an OK result counts as accepted; closing or cancelling returns false.
+                var result = serverSettingsDialog.ShowDialog(_owner) == System.Windows.Forms.DialogResult.OK;
+                return result;
+            }
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace Leap.Timesheet.Shell {
         public void Visit(StatusBar bar) {
             _statusStrip = new StatusStrip();
             _statusStrip.ImageList = ImageFactory.ImageList;
+            bar.Items.ControlAdded -= Items_ControlAdded;
             bar.Items.ControlAdded += Items_ControlAdded;
             
             foreach (var control in bar.Items) {
@@ -75,6 +76,7 @@ namespace Leap.Timesheet.Shell {
             // Value outside Minimum..Maximum throws.
             toolStripProgressBar.Maximum = 100;
             toolStripProgressBar.Visible = progressBar.Visible;
+            toolStripProgressBar.Value = progressBar.Value;
             progressBar.ValueChanged += VisitorUtilities.ConstructHandler(
                 () => toolStripProgressBar.Value = progressBar.Value, _context);
             progressBar.VisibleChanged += VisitorUtilities.ConstructHandler(

@@ -106,7 +106,7 @@ namespace Leap.Timesheet.Shell
                 toolStripButton.ToolTipText = string.Empty;
             }
 
-            button.EnableChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.Text, _context);
+            button.EnableChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.IsTextShown ? button.Text : string.Empty, _context);
             toolStripButton.ImageIndex = ImageFactory.ImageList.Images.IndexOfKey(button.Image.ToString());
             toolStripButton.DisplayStyle = ToolStripItemDisplayStyleFactory.GetDisplayStyle(button.DisplayStyle);
             button.TextChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.Text,_context);
@@ -147,7 +147,7 @@ namespace Leap.Timesheet.Shell
                 toolStripButton.ToolTipText = string.Empty;
             }
 
-            button.EnableChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.Text, _context);
+            button.EnableChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.IsTextShown ? button.Text : string.Empty, _context);
             toolStripButton.ImageIndex = ImageFactory.ImageList.Images.IndexOfKey(button.Image.ToString());
             toolStripButton.DisplayStyle = ToolStripItemDisplayStyleFactory.GetDisplayStyle(button.DisplayStyle);
             button.TextChanged += VisitorUtilities.ConstructHandler(() => toolStripButton.Text = button.Text, _context);

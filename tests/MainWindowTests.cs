@@ -1,6 +1,10 @@
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
+using Leap.Timesheet.ObjectModel;
 using Leap.Timesheet.Shell;
+using Button = Leap.Timesheet.ObjectModel.Button;
+using ToolBar = Leap.Timesheet.ObjectModel.ToolBar;
 using Xunit;
 
 namespace Leap.Timesheet.Tests
@@ -25,6 +29,26 @@ namespace Leap.Timesheet.Tests
                 Assert.Equal("Connected", status.Items[0].Text);
                 Assert.Equal("Alice Smith", status.Items[2].Text);
                 Assert.False(status.Items[3].Visible);
+            });
+        }
+
+        [Fact]
+        public void HiddenButtonTextStaysHiddenWhenTheButtonIsEnabledOrDisabled()
+        {
+            Ui.Run(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                var bar = new ToolBar();
+                bar.Items.Add(new SplitButton("New", ImageKey.NewDocumentHS, null) { IsTextShown = false });
+                bar.Items.Add(new DropDownButton("Staff", ImageKey.None) { IsTextShown = false });
+                var visitor = new ToolBarVisitor();
+                visitor.Visit(bar);
+                foreach (Button button in bar.Items)
+                {
+                    button.Enabled = false;
+                }
+                Session.Pump();
+                Assert.All(visitor.ToolStrip.Items.Cast<ToolStripItem>(), item => Assert.Equal(string.Empty, item.Text));
             });
         }
 
