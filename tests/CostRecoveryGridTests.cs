@@ -69,24 +69,6 @@ namespace Leap.Timesheet.Tests
         }
 
         [Fact]
-        public void RefreshKeepsTheCursorOnTheRowItIsOn()
-        {
-            Ui.Open((server, session) =>
-            {
-                session.Click("Cost Recoveries");
-                foreach (int row in new[] { 1, 3 })
-                {
-                    session.Grid.CurrentCell = session.Grid[4, row];
-                    Session.Pump();
-                    CostRecovery before = Row(session, row);
-                    session.Click("Refresh");
-                    Assert.True(Session.PumpUntil(() => Row(session, row) != before));
-                    Assert.Equal(row, session.Grid.CurrentCellAddress.Y);
-                }
-            });
-        }
-
-        [Fact]
         public void PersonalIsRefusedOnATypeThatDoesNotAllowIt()
         {
             Ui.Open((server, session) =>

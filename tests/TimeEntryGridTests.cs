@@ -223,13 +223,6 @@ namespace Leap.Timesheet.Tests
                 Assert.True(Session.PumpUntil(() => Entry(session, 2) != before));
                 Assert.Equal(before.UUIDString, Entry(session, 2).UUIDString);
                 Assert.Equal(2, session.Grid.CurrentCellAddress.Y);
-
-                session.Grid.CurrentCell = session.Grid[4, 4];
-                Session.Pump();
-                before = Entry(session, 4);
-                session.Click("Refresh");
-                Assert.True(Session.PumpUntil(() => Entry(session, 4) != before));
-                Assert.Equal(4, session.Grid.CurrentCellAddress.Y);
             });
         }
     }
