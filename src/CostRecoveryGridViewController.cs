@@ -194,7 +194,7 @@ namespace Leap.Timesheet.Shell
                 _bindingSource.Clear();
                 // The rows are copied into a new list first so that changes to the source
                 // collection during the loop do not break the enumeration.
-                var rows = new List<IRow>(((CostRecoveryGridView)Application.CostRecoveryGridView).Rows);
+                var rows = new List<IRow>(Application.CostRecoveryGridView.Rows);
                 foreach (IRow row in rows)
                 {
 
@@ -561,8 +561,7 @@ namespace Leap.Timesheet.Shell
             // strings to these types by itself.
             if (e.DesiredType.Equals(typeof(Matter)))
             {
-                var matter = Matter.Parse((string)e.Value);
-                e.Value = matter;
+                e.Value = Matter.Parse((string)e.Value);
                 e.ParsingApplied = true;
             }
             else if (e.DesiredType.Equals(typeof(Task)))
@@ -579,8 +578,7 @@ namespace Leap.Timesheet.Shell
             }
             else if (e.DesiredType.Equals(typeof(PaymentMethod)))
             {
-                var value = PaymentMethod.Parse((string)e.Value);
-                e.Value = value;
+                e.Value = PaymentMethod.Parse((string)e.Value);
                 e.ParsingApplied = true;
             }
             else if (e.DesiredType.Equals(typeof(TimeSpan)))
@@ -1012,8 +1010,8 @@ namespace Leap.Timesheet.Shell
             /// </summary>
             public int Compare(IRow x, IRow y)
             {
-                var cr1 = (CostRecovery)(x);
-                var cr2 = (CostRecovery)(y);
+                var cr1 = (CostRecovery)x;
+                var cr2 = (CostRecovery)y;
 
                 string s1 = cr1.GetValue(_propertyName, _format);
                 string s2 = cr2.GetValue(_propertyName, _format);

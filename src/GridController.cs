@@ -16,7 +16,6 @@ using Keyoti.RapidSpell.Grid;
 
 using Application = Leap.Timesheet.ObjectModel.Application;
 using BindingSource = Leap.Timesheet.ObjectModel.BindingSource;
-using View = Leap.Timesheet.ObjectModel.View;
 
 
 namespace Leap.Timesheet.Shell
@@ -232,7 +231,7 @@ namespace Leap.Timesheet.Shell
         /// <param name="e">The arguments</param>
         private void HandleWorkSheetLeave(object oSender, DataEventArgs<Worksheet> e)
         {
-            Worksheet sheet = e.Data as Worksheet;
+            Worksheet sheet = e.Data;
 
             //if it's not the active worksheet return
             if (sheet != _worksheet) { return; }
@@ -951,7 +950,7 @@ namespace Leap.Timesheet.Shell
             }
 
 			// bypass current entry process once when worksheet is activated
-            if ( (!((View)_worksheet.WorksheetGridViews.TimeEntryGrid).ByPassCellEnter) &&
+            if ( (!_worksheet.WorksheetGridViews.TimeEntryGrid.ByPassCellEnter) &&
                 (!_worksheet.ByPassCellEnter) )
 			{
 				ProcessDataGridView_CellEnter(sender, e);
@@ -959,7 +958,7 @@ namespace Leap.Timesheet.Shell
 			}
 			else
 			{
-				((View)_worksheet.WorksheetGridViews.TimeEntryGrid).ByPassCellEnter = false;
+				_worksheet.WorksheetGridViews.TimeEntryGrid.ByPassCellEnter = false;
                 _worksheet.ByPassCellEnter = false;
 			}
 		}
@@ -1696,8 +1695,7 @@ namespace Leap.Timesheet.Shell
 			
 				for(int i = 0; i < _dataGridView.RowCount; i++)
 				{
-					IRow row = (IRow)_dataGridView.Rows[i].DataBoundItem;
-					TimeEntry entry = (TimeEntry)row;
+					TimeEntry entry = (TimeEntry)_dataGridView.Rows[i].DataBoundItem;
 					DataGridView.Rows[i].ReadOnly = entry.IsReadOnly;
 				}
 
@@ -1739,8 +1737,7 @@ namespace Leap.Timesheet.Shell
                         dgvColumn.DataSource = labelPickListColumn.DataSource;
                         break;
 					case ColumnType.Boolean:
-						DataGridViewCheckBoxColumn checkBoxColumn;
-						checkBoxColumn = new DataGridViewCheckBoxColumn();
+						DataGridViewCheckBoxColumn checkBoxColumn = new DataGridViewCheckBoxColumn();
 						if(column.IsReadOnly)
 						{
 							checkBoxColumn.FlatStyle = FlatStyle.Flat;

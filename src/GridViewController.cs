@@ -28,7 +28,7 @@ namespace Leap.Timesheet.Shell
         public TimesheetDataGridView DataGridView { get { return _dataGridView; } }
         protected readonly TimesheetDataGridView _dataGridView;
 
-        protected readonly global::Leap.Timesheet.ObjectModel.BindingSource _bindingSource;
+        protected readonly ObjectModel.BindingSource _bindingSource;
 
         protected ObjectModel.Application Application { get { return _application; } }
 
@@ -77,7 +77,7 @@ namespace Leap.Timesheet.Shell
 
         public abstract void LoadRows();
 
-        protected void LoadColumns(global::System.Collections.Generic.List<Column> columns)
+        protected void LoadColumns(List<Column> columns)
         {
             // Clearing first means a reload replaces the columns instead of adding a second set.
             DataGridView.Columns.Clear();

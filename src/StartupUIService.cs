@@ -60,8 +60,7 @@ namespace Leap.Timesheet.Shell
             using (var serverSettingsDialog = new ServerSettingsDialog(serverSetting))
             {
                 // Only an OK result counts as accepted; closing or cancelling returns false.
-                var result = serverSettingsDialog.ShowDialog(_owner) == System.Windows.Forms.DialogResult.OK;
-                return result;
+                return serverSettingsDialog.ShowDialog(_owner) == System.Windows.Forms.DialogResult.OK;
             }
         }
 
