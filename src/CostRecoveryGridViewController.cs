@@ -141,8 +141,8 @@ namespace Leap.Timesheet.Shell
                 return false;
             }
 
-            Column nextC = Application.CostRecoveryColumns[columnIndex + 1];
-            if (nextC == null)
+            Column nextColumn = Application.CostRecoveryColumns[columnIndex + 1];
+            if (nextColumn == null)
             {
                 return false;
             }
@@ -150,13 +150,13 @@ namespace Leap.Timesheet.Shell
             // Tabbing is repeated only when the cell just left was a Client column and the next
             // column is also of Client type. It also needs the current cell to hold a Matter with
             // a positive Id, which is checked below.
-            if (!_checkMatter || nextC.ColumnType != ColumnType.Client)
+            if (!_checkMatter || nextColumn.ColumnType != ColumnType.Client)
             {
                 return false;
             }
 
-            Matter o = DataGridView.CurrentCell.Value as Matter;
-            return o != null && o.Id > 0;
+            Matter matter = DataGridView.CurrentCell.Value as Matter;
+            return matter != null && matter.Id > 0;
         }
 
         private void DataGridView_GotFocus(object sender, EventArgs e)
@@ -262,11 +262,11 @@ namespace Leap.Timesheet.Shell
                     break;
                 case ColumnType.CostRecoveryComboBox:
                     dgvc = new DataGridViewComboBoxColumn();
-                    var column2 = (CostRecoveryComboBoxColumn)column;
-                    var dataGridViewComboBoxColumn2 = (DataGridViewComboBoxColumn)dgvc;
-                    dataGridViewComboBoxColumn2.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
-                    dataGridViewComboBoxColumn2.DataPropertyName = column.PropertyName;
-                    dataGridViewComboBoxColumn2.DataSource = column2.DataSource;
+                    var costRecoveryComboBoxColumn = (CostRecoveryComboBoxColumn)column;
+                    var costRecoveryDataGridViewComboBoxColumn = (DataGridViewComboBoxColumn)dgvc;
+                    costRecoveryDataGridViewComboBoxColumn.DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing;
+                    costRecoveryDataGridViewComboBoxColumn.DataPropertyName = column.PropertyName;
+                    costRecoveryDataGridViewComboBoxColumn.DataSource = costRecoveryComboBoxColumn.DataSource;
                     break;
                 case ColumnType.Boolean:
                     var checkBoxColumn = new DataGridViewCheckBoxColumn();
@@ -566,14 +566,14 @@ namespace Leap.Timesheet.Shell
             }
             else if (e.DesiredType.Equals(typeof(Task)))
             {
-                var t = Task.Parse((string)e.Value);
+                var task = Task.Parse((string)e.Value);
                 // A task that parses as empty is replaced with whatever the find provider returns
                 // for an empty lookup, not left empty.
-                if (Task.IsNullOrEmpty(t))
+                if (Task.IsNullOrEmpty(task))
                 {
-                    t = Application.FindProvider.FindTask(null, Task.Empty, string.Empty);
+                    task = Application.FindProvider.FindTask(null, Task.Empty, string.Empty);
                 }
-                e.Value = t;
+                e.Value = task;
                 e.ParsingApplied = true;
             }
             else if (e.DesiredType.Equals(typeof(PaymentMethod)))
@@ -621,7 +621,7 @@ namespace Leap.Timesheet.Shell
 
         protected override void DataGridView_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
-            DataGridViewColumn c = DataGridView.Columns[e.ColumnIndex];
+            DataGridViewColumn viewGridColumn = DataGridView.Columns[e.ColumnIndex];
             // The application column is looked up by the grid column index, so this relies on the
             // grid columns and CostRecoveryColumns being in the same order and count.
             Column column = Application.CostRecoveryColumns[e.ColumnIndex];
@@ -629,7 +629,7 @@ namespace Leap.Timesheet.Shell
 
             // Only an ascending glyph switches to descending; a header showing None or Descending
             // sorts ascending, so repeated clicks alternate.
-            if (c.HeaderCell.SortGlyphDirection == SortOrder.Ascending)
+            if (viewGridColumn.HeaderCell.SortGlyphDirection == SortOrder.Ascending)
             {
                 sortOrder = SortOrder.Descending;
             }
@@ -652,13 +652,13 @@ namespace Leap.Timesheet.Shell
 
             LoadRows();
 
-            c.HeaderCell.SortGlyphDirection = sortOrder;
+            viewGridColumn.HeaderCell.SortGlyphDirection = sortOrder;
         }
 
         protected override void DataGridView_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             DataGridViewColumn column = DataGridView.Columns[DataGridView.CurrentCellAddress.X];
-            var c = column.Tag as CostRecoveryFindTextBoxColumn;
+            var findTextBoxColumn = column.Tag as CostRecoveryFindTextBoxColumn;
             string viewBar = Application.SelectedViewBar;
             // The row index and the text box are reset for each editing control, so the clipboard
             // commands and the expense type handler never act on a control left over from an
@@ -673,21 +673,21 @@ namespace Leap.Timesheet.Shell
                 // unchanged.
                 if (viewBar.Equals("Cost Recoveries"))
                 {
-                    if (c != null)
+                    if (findTextBoxColumn != null)
                     {
-                        var findTB = (FindTextBox)e.Control;
+                        var findTextBox = (FindTextBox)e.Control;
                         // Each handler is removed before it is added because the grid reuses
                         // editing controls, and this stops the same handler from being attached
                         // more than once.
-                        findTB.Find -= findTextBox_Find;
-                        findTB.Find += findTextBox_Find;
+                        findTextBox.Find -= findTextBox_Find;
+                        findTextBox.Find += findTextBox_Find;
 
-                        var cb = (TextBox)e.Control;
-                        _currentTextBox = cb;
+                        var textBox = (TextBox)e.Control;
+                        _currentTextBox = textBox;
 
-                        cb.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
-                        cb.AutoCompleteSource = AutoCompleteSource.CustomSource;
-                        cb.AutoCompleteCustomSource = c.AutoCompleteStringCollection;
+                        textBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+                        textBox.AutoCompleteSource = AutoCompleteSource.CustomSource;
+                        textBox.AutoCompleteCustomSource = findTextBoxColumn.AutoCompleteStringCollection;
                     }
                     else if (e.Control is MemoTextBox)
                     {
@@ -697,13 +697,13 @@ namespace Leap.Timesheet.Shell
                     else if (e.Control is DataGridViewComboBoxEditingControl)
                     {
                         var cb = e.Control as ComboBox;
-                        var dbc = cb as DataGridViewComboBoxEditingControl;
-                        if (dbc != null)
+                        var editingControl = cb as DataGridViewComboBoxEditingControl;
+                        if (editingControl != null)
                         {
                             // Records the row that this combo box was opened for;
                             // cb_SelectedValueChanged acts only while the control still reports
                             // that same row.
-                            _personalExpenseCurrentRowIndex = dbc.EditingControlRowIndex;
+                            _personalExpenseCurrentRowIndex = editingControl.EditingControlRowIndex;
                         }
 
                         cb.SelectedValueChanged -= cb_SelectedValueChanged;
@@ -711,12 +711,12 @@ namespace Leap.Timesheet.Shell
                     }
                     else if (e.Control is TextBox)
                     {
-                        var cb = (TextBox)e.Control;
-                        _currentTextBox = cb;
+                        var textBox = (TextBox)e.Control;
+                        _currentTextBox = textBox;
 
-                        cb.AutoCompleteMode = AutoCompleteMode.None;
-                        cb.AutoCompleteSource = AutoCompleteSource.None;
-                        cb.AutoCompleteCustomSource = null;
+                        textBox.AutoCompleteMode = AutoCompleteMode.None;
+                        textBox.AutoCompleteSource = AutoCompleteSource.None;
+                        textBox.AutoCompleteCustomSource = null;
 
                     }
                     else if (e.Control is ComboBox)
@@ -766,11 +766,11 @@ namespace Leap.Timesheet.Shell
                 {
                     return;
                 }
-                var dgvcbc = cb as DataGridViewComboBoxEditingControl;
+                var editingControl = cb as DataGridViewComboBoxEditingControl;
                 int index;
-                if (dgvcbc != null)
+                if (editingControl != null)
                 {
-                    index = dgvcbc.EditingControlRowIndex;
+                    index = editingControl.EditingControlRowIndex;
                 }
                 else
                 {
@@ -779,14 +779,14 @@ namespace Leap.Timesheet.Shell
                 //// it is to avoid row index being changed accidently
                 if (_personalExpenseCurrentRowIndex >= 0 && index == _personalExpenseCurrentRowIndex)
                 {
-                    var i = cr.ConvertToExpenseType((string)cb.SelectedValue);
-                    if (cr.ValidateTaskAndCRTypeRelation(i))
+                    var expenseType = cr.ConvertToExpenseType((string)cb.SelectedValue);
+                    if (cr.ValidateTaskAndCRTypeRelation(expenseType))
                     {
                         // Assigning only when the value differs avoids a change notification when
                         // the same type is picked again.
-                        if (cr.PersonalExpense != i)
+                        if (cr.PersonalExpense != expenseType)
                         {
-                            cr.PersonalExpense = i;
+                            cr.PersonalExpense = expenseType;
                         }
                     }
                     else
@@ -803,17 +803,17 @@ namespace Leap.Timesheet.Shell
 
         void findTextBox_Find(object sender, EventArgs e)
         {
-            var tb = sender as TextBox;
+            var textBox = sender as TextBox;
 
-            Application.CostRecoveryGridView.ProcessFind(tb.Text);
+            Application.CostRecoveryGridView.ProcessFind(textBox.Text);
         }
 
         private void comboBox_SelectedValueChanged(object sender, EventArgs e)
         {
             var cb = sender as ComboBox;
             DataGridViewColumn column = DataGridView.Columns[DataGridView.CurrentCellAddress.X];
-            var c = column.Tag as CostRecoveryComboBoxColumn;
-            c.SelectIndex(cb.SelectedIndex);
+            var comboBoxColumn = column.Tag as CostRecoveryComboBoxColumn;
+            comboBoxColumn.SelectIndex(cb.SelectedIndex);
         }
 
         /// <summary>
@@ -841,14 +841,14 @@ namespace Leap.Timesheet.Shell
                 return;
             }
 
-            var r = (CostRecovery)DataGridView.Rows[DataGridView.CurrentCell.RowIndex].DataBoundItem;
-            if (r == null)
+            var costRecovery = (CostRecovery)DataGridView.Rows[DataGridView.CurrentCell.RowIndex].DataBoundItem;
+            if (costRecovery == null)
             {
                 return;
             }
             // A read-only cost recovery makes its whole grid row read-only once it is selected.
             // Nothing here sets the row back to writable.
-            if (r.IsReadOnly)
+            if (costRecovery.IsReadOnly)
             {
                 DataGridView.Rows[DataGridView.CurrentRow.Index].ReadOnly = true;
             }
@@ -1029,7 +1029,7 @@ namespace Leap.Timesheet.Shell
 
                 return result * sortOrderModifier;
             }
-        #endregion
         }
+        #endregion
     }
 }

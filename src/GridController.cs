@@ -227,9 +227,9 @@ namespace Leap.Timesheet.Shell
         /// <summary>
         /// Refresh DataGridView when user change to another worksheet.
         /// </summary>
-        /// <param name="oSender">The sender object</param>
+        /// <param name="sender">The sender object</param>
         /// <param name="e">The arguments</param>
-        private void HandleWorkSheetLeave(object oSender, DataEventArgs<Worksheet> e)
+        private void HandleWorkSheetLeave(object sender, DataEventArgs<Worksheet> e)
         {
             Worksheet sheet = e.Data;
 

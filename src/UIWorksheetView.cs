@@ -82,7 +82,7 @@ namespace Leap.Timesheet.Shell
       /// Commits any pending edit, then reloads rows only when the grid actually changes, so
       /// selecting the current type again does not reload.
       /// </summary>
-      public void SetCurrentGrid(UIGridType GridType)
+      public void SetCurrentGrid(UIGridType gridType)
       {
          if (_currentGrid != null)
          {
@@ -90,7 +90,7 @@ namespace Leap.Timesheet.Shell
             _currentGrid.EndEdit();
          }
 
-         switch (GridType)
+         switch (gridType)
          {
             case UIGridType.TIME_ENTRY:
                bool timeEntrySwitching = _currentGrid != _timeEntryGrid;
